@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using MaterialDesignColors;
 using MaterialDesignMessageBox;
 using MaterialDesignThemes.Wpf;
 using CYRITRA.WPF.PageManager.Base;

@@ -1,4 +1,3 @@
-using MaterialDesignColors;
 using MaterialDesignThemes.Wpf;
 using RenvoFen.Model;
 using System;

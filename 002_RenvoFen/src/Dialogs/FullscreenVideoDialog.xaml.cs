@@ -1,5 +1,4 @@
 using Microsoft.Maps.MapControl.WPF;
-using Microsoft.Maps.MapControl.WPF.Overlays;
 using System.Windows;
 using Unosquare.FFME.Common;
 using MediaElement = Unosquare.FFME.MediaElement;

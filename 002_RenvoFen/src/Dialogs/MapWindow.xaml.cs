@@ -7,7 +7,6 @@ using MaterialDesignThemes.Wpf;
 using System.Windows.Shapes;
 using System.Windows.Media;
 using Microsoft.Maps.MapControl.WPF;
-using static RenvoFen.Model.JsonExifModel;
 
 namespace RenvoFen.Dialogs {
     /// <summary>

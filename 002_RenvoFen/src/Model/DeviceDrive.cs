@@ -206,7 +206,7 @@ namespace RenvoFen.Model
             set
             {
                 _currentBackupFile = value;
-                OnPropertyChanged("BackupQueue");
+                OnPropertyChanged("CurrentBackupFile");
             }
         }
         /// <summary>

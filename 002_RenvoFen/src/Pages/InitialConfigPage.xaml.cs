@@ -1,12 +1,9 @@
-using MaterialDesignColors;
 using MaterialDesignMessageBox;
 using MaterialDesignThemes.Wpf;
-using Microsoft.Maps.MapControl.WPF.Core;
 using CYRITRA.WPF.PageManager;
 using RenvoFen.Class;
 using RenvoFen.Model;
 using RenvoFen.Resources;
-using RenvoFen.Resources.Users;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using MaterialDesignColors;
 using MaterialDesignMessageBox;
 using MaterialDesignThemes.Wpf;
 using RenvoFen.Class;

@@ -1,4 +1,3 @@
-using MaterialDesignColors;
 using MaterialDesignMessageBox;
 using CYRITRA.WPF.PageManager.Base;
 using RenvoFen.Class;

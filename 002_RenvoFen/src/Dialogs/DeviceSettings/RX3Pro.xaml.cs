@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Threading;
 using RenvoFen.Model;
 using RenvoFen.Resources;
-using RenvoFen.Utilities;
 using Sentry;
 
 namespace RenvoFen.Dialogs.DeviceSettings
