@@ -148,8 +148,9 @@ namespace RenvoFen.Managers.FFMPEG
             }
             if (conversionOptions.EnableDeinterlace) {
                 // This one flag also adds -strict -2, stereo audio, overwrite (-y) and the medium
-                // preset, not only deinterlacing.
-                sb.Append(" -deinterlace -strict -2 -ac 2 -y -preset medium");
+                // preset, not only deinterlacing. ffmpeg dropped its -deinterlace option, so the
+                // yadif filter deinterlaces.
+                sb.Append(" -vf yadif -strict -2 -ac 2 -y -preset medium");
             }
 
             sb.AppendFormat(" \"{0}\"", outputFile.Filename);
@@ -163,7 +164,8 @@ namespace RenvoFen.Managers.FFMPEG
 
         /// <summary>
         /// The mask is read as a looped still image so it lasts the whole clip; its alpha decides
-        /// which pixels are blurred. The audio is copied without re-encoding.
+        /// which pixels are blurred. The looped mask never ends, so -shortest ends the output with
+        /// the clip. The audio is copied without re-encoding.
         /// </summary>
         internal static string BlurVideo(MediaFile inputFile, MediaFile outputFile, System.IO.FileInfo MaskImage)
         {
@@ -172,7 +174,7 @@ namespace RenvoFen.Managers.FFMPEG
             sb.AppendFormat(" -i \"{0}\"", inputFile.Filename);
             sb.Append(" -loop 1");
             sb.AppendFormat(" -i \"{0}\"", MaskImage.FullName);
-            sb.Append(" -filter_complex \"[0:v][1:v]alphamerge, boxblur = 10[fg]; [0:v] [fg] overlay[v]\" -map \"[v]\" -map 0:a -c:a copy");
+            sb.Append(" -filter_complex \"[0:v][1:v]alphamerge, boxblur = 10[fg]; [0:v] [fg] overlay[v]\" -map \"[v]\" -map 0:a -c:a copy -shortest");
             sb.AppendFormat(" \"{0}\"", outputFile.Filename);
             return sb.ToString();
         }
