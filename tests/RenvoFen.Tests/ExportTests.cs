@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using MediaToolkit;
 using MediaToolkit.Model;
@@ -38,7 +39,7 @@ namespace RenvoFen.Tests
         }
 
         [Fact]
-        public void BlurExportEndsWithTheClip()
+        public async Task BlurExportEndsWithTheClip()
         {
             var video = new MediaFileExtended(Media.MakeClip(folder, "clip.mp4", 2));
             string mask = Path.Combine(folder, "mask.png");
@@ -56,7 +57,8 @@ namespace RenvoFen.Tests
                 }
             });
 
-            Assert.True(blur.Wait(TimeSpan.FromSeconds(120)), "the blur export did not end");
+            Assert.Same(blur, await Task.WhenAny(blur, Task.Delay(TimeSpan.FromSeconds(120))));
+            await blur;
             Assert.InRange(Media.Duration(output.Filename), 1.9, 2.2);
         }
 
@@ -71,12 +73,7 @@ namespace RenvoFen.Tests
                 engine.CustomCommand(MediaToolKitExtendedOptionsManager.GetThumbnail(video, thumbnail, new ConversionOptions()));
             }
 
-            byte[] header = new byte[8];
-            using (var stream = File.OpenRead(thumbnail.Filename))
-            {
-                stream.Read(header, 0, 8);
-            }
-            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 }, header);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 }, File.ReadAllBytes(thumbnail.Filename).Take(8));
         }
     }
 }
