@@ -26,8 +26,7 @@ namespace Unosquare.FFME
 
         private readonly System.Windows.Controls.MediaElement player = new System.Windows.Controls.MediaElement
         {
-            LoadedBehavior = MediaState.Manual,
-            UnloadedBehavior = MediaState.Manual
+            LoadedBehavior = MediaState.Manual
         };
 
         public event EventHandler<MediaOpenedEventArgs> MediaOpened;
