@@ -142,7 +142,7 @@ namespace RenvoFen.Pages
             App.RunningBackupWorkerCount++;
 
             var worker = new BackgroundWorker();
-            worker.DoWork += (sender, e) => Backup(device, user);
+            worker.DoWork += (sender, e) => Backup(device, user, e);
             worker.RunWorkerCompleted += (sender, e) =>
             {
                 App.RunningBackupWorkerCount--;
@@ -153,7 +153,7 @@ namespace RenvoFen.Pages
                     device.DeviceBackupState = DeviceBackupState.Failed;
                     MainWindow.ShowSnackbar(device.DeviceID + ": " + Messages.BackupFailed);
                 }
-                else if (device.CancelBackupFlag)
+                else if (e.Cancelled)
                 {
                     device.DeviceBackupState = DeviceBackupState.Cancelled;
                     MainWindow.ShowSnackbar(device.DeviceID + ": " + Messages.BackupCancelled);
@@ -167,7 +167,7 @@ namespace RenvoFen.Pages
             worker.RunWorkerAsync();
         }
 
-        private static void Backup(DeviceDrive device, UserModel user)
+        private static void Backup(DeviceDrive device, UserModel user, DoWorkEventArgs e)
         {
             string folder = Path.Combine(user.BackupPath ?? App.defaultBackupPath, device.DeviceID);
             Directory.CreateDirectory(folder);
@@ -175,6 +175,7 @@ namespace RenvoFen.Pages
             {
                 if (device.CancelBackupFlag)
                 {
+                    e.Cancel = true;
                     return;
                 }
                 device.CurrentBackupFile = Path.GetFileName(source);
