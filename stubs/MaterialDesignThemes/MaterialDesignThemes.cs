@@ -167,7 +167,6 @@ namespace MaterialDesignThemes.Wpf
 
         public static bool GetIsIndicatorVisible(DependencyObject element) { return (bool)element.GetValue(IsIndicatorVisibleProperty); }
         public static void SetIsIndicatorVisible(DependencyObject element, bool value) { element.SetValue(IsIndicatorVisibleProperty, value); }
-        public static double GetValue(DependencyObject element) { return (double)element.GetValue(ValueProperty); }
         public static void SetValue(DependencyObject element, double value) { element.SetValue(ValueProperty, value); }
     }
 }

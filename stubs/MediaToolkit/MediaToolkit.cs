@@ -25,11 +25,11 @@ namespace MediaToolkit.Model
 
 namespace MediaToolkit.Options
 {
-    public enum Target { Default, Dvd }
-    public enum TargetStandard { Default, Pal }
-    public enum AudioSampleRate { Default, Hz44100, Hz48000 }
+    public enum Target { Default }
+    public enum TargetStandard { Default }
+    public enum AudioSampleRate { Default }
     public enum VideoSize { Default, Custom }
-    public enum VideoAspectRatio { Default, R4_3, R16_9 }
+    public enum VideoAspectRatio { Default }
 
     public class CropRectangle
     {

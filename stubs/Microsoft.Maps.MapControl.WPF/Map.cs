@@ -11,10 +11,6 @@ namespace Microsoft.Maps.MapControl.WPF
 {
     public class Location
     {
-        public Location()
-        {
-        }
-
         public Location(double latitude, double longitude)
         {
             Latitude = latitude;
@@ -98,7 +94,7 @@ namespace Microsoft.Maps.MapControl.WPF
     public class Map : Panel
     {
         private const double TileSize = 256;
-        private Location center = new Location();
+        private Location center = new Location(0, 0);
         private double zoomLevel = 1;
 
         public event EventHandler<MapEventArgs> ViewChangeOnFrame;
