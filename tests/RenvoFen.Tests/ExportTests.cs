@@ -39,27 +39,56 @@ namespace RenvoFen.Tests
         }
 
         [Fact]
-        public async Task BlurExportEndsWithTheClip()
+        public void SizeCropBlurAndDeinterlaceAreAllAppliedToAClipWithoutSound()
         {
-            var video = new MediaFileExtended(Media.MakeClip(folder, "clip.mp4", 2));
+            var video = new MediaFileExtended(Media.MakeClip(folder, "silent.mp4", 1, sound: false));
+            var scaled = new MediaFile(Path.Combine(folder, "silent_scaled.mp4"));
+            var blurred = new MediaFile(Path.Combine(folder, "silent_blurred.mp4"));
+            var options = new ExtendedConversionOptions
+            {
+                VideoSize = VideoSize.Custom,
+                CustomWidth = 160,
+                SourceCrop = new CropRectangle { X = 10, Y = 20, Width = 200, Height = 100 },
+                EnableDeinterlace = true
+            };
+
+            using (var engine = new Engine())
+            {
+                engine.CustomCommand(MediaToolKitExtendedOptionsManager.Convert(video, scaled, options));
+                options.SourceBlur = new BlurRectangle { X = 30, Y = 30, Width = 50, Height = 40 };
+                engine.CustomCommand(MediaToolKitExtendedOptionsManager.Convert(video, blurred, options));
+            }
+
+            Assert.Equal("160x80", Media.FrameSize(scaled.Filename));
+            Assert.Equal("160x80", Media.FrameSize(blurred.Filename));
+        }
+
+        [Fact]
+        public async Task BlurExportEndsWithTheClipWithOrWithoutSound()
+        {
             string mask = Path.Combine(folder, "mask.png");
             using (var engine = new Engine())
             {
                 engine.CustomCommand($"-f lavfi -i color=black:size=320x240 -vf \"drawbox=x=40:y=40:w=100:h=80:color=white:t=fill\" -frames:v 1 -y \"{mask}\"");
             }
-            var output = new MediaFile(Path.Combine(folder, "clip_blurred.mp4"));
 
-            var blur = Task.Run(() =>
+            foreach (bool sound in new[] { true, false })
             {
-                using (var engine = new Engine())
-                {
-                    engine.CustomCommand(MediaToolKitExtendedOptionsManager.BlurVideo(video, output, new FileInfo(mask)));
-                }
-            });
+                var video = new MediaFileExtended(Media.MakeClip(folder, $"clip{sound}.mp4", 2, sound));
+                var output = new MediaFile(Path.Combine(folder, $"clip{sound}_blurred.mp4"));
 
-            Assert.Same(blur, await Task.WhenAny(blur, Task.Delay(TimeSpan.FromSeconds(120))));
-            await blur;
-            Assert.InRange(Media.Duration(output.Filename), 1.9, 2.2);
+                var blur = Task.Run(() =>
+                {
+                    using (var engine = new Engine())
+                    {
+                        engine.CustomCommand(MediaToolKitExtendedOptionsManager.BlurVideo(video, output, new FileInfo(mask)));
+                    }
+                });
+
+                Assert.Same(blur, await Task.WhenAny(blur, Task.Delay(TimeSpan.FromSeconds(120))));
+                await blur;
+                Assert.InRange(Media.Duration(output.Filename), 1.9, 2.2);
+            }
         }
 
         [Fact]

@@ -18,14 +18,14 @@ namespace RenvoFen.Tests
             return folder;
         }
 
-        /// <summary>A 320x240 clip with a sound track.</summary>
-        internal static string MakeClip(string folder, string name, int seconds = 3)
+        /// <summary>A 320x240 clip, with a sound track unless told otherwise.</summary>
+        internal static string MakeClip(string folder, string name, int seconds = 3, bool sound = true)
         {
             string file = Path.Combine(folder, name);
             using (var engine = new Engine())
             {
-                engine.CustomCommand($"-f lavfi -i testsrc=duration={seconds}:size=320x240:rate=25 -f lavfi -i sine=duration={seconds} " +
-                    $"-c:v libx264 -pix_fmt yuv420p -c:a aac -y \"{file}\"");
+                engine.CustomCommand($"-f lavfi -i testsrc=duration={seconds}:size=320x240:rate=25 " + (sound ? $"-f lavfi -i sine=duration={seconds} -c:a aac " : "") +
+                    $"-c:v libx264 -pix_fmt yuv420p -y \"{file}\"");
             }
             return file;
         }
@@ -39,6 +39,12 @@ namespace RenvoFen.Tests
                 process.WaitForExit();
                 return output;
             }
+        }
+
+        /// <summary>The video's width and height, as "160x80".</summary>
+        internal static string FrameSize(string file)
+        {
+            return Run("ffprobe", $"-v error -select_streams v:0 -show_entries stream=width,height -of csv=s=x:p=0 \"{file}\"").Trim();
         }
 
         internal static double Duration(string file)

@@ -34,6 +34,9 @@ namespace RenvoFen.Managers.FFMPEG
             }
 
             sb.AppendFormat(" -i \"{0}\" ", inputFile.Filename);
+            // The video filters are gathered here and written as one chain at the end, because
+            // ffmpeg keeps only the last -vf option.
+            var videoFilters = new List<string>();
             // A target preset fixes the codecs and size itself, so every later option is skipped
             // and the method returns here.
             if (conversionOptions.Target != Target.Default)
@@ -83,7 +86,7 @@ namespace RenvoFen.Managers.FFMPEG
             {
                 // A missing dimension becomes -2, which makes ffmpeg keep the aspect ratio and
                 // round that side to an even number.
-                sb.AppendFormat(" -vf \"scale={0}:{1}\" ", conversionOptions.CustomWidth ?? -2, conversionOptions.CustomHeight ?? -2);
+                videoFilters.Add(string.Format("scale={0}:{1}", conversionOptions.CustomWidth ?? -2, conversionOptions.CustomHeight ?? -2));
             }
             else if (conversionOptions.VideoSize != VideoSize.Default)
             {
@@ -116,17 +119,19 @@ namespace RenvoFen.Managers.FFMPEG
             if (conversionOptions.SourceCrop != null)
             {
                 var crop = conversionOptions.SourceCrop;
-                // The crop filter takes width:height:x:y, so the size comes before the offset.
-                sb.AppendFormat(" -filter:v \"crop={0}:{1}:{2}:{3}\" ",crop.Width,crop.Height, crop.X, crop.Y);
+                // The crop filter takes width:height:x:y, so the size comes before the offset. The
+                // source is cropped before it is scaled.
+                videoFilters.Insert(0, string.Format("crop={0}:{1}:{2}:{3}",crop.Width,crop.Height, crop.X, crop.Y));
             }
 
             if (conversionOptions.SourceBlur != null)
             {
                 var blur = conversionOptions.SourceBlur;
                 // Blurs only the rectangle: the region is cropped and blurred, then laid back over
-                // the original at the same x and y. The explicit maps keep the filtered video and
-                // the first audio stream.
-                sb.AppendFormat(" -filter_complex \"[0:v]crop={0}:{1}:{2}:{3},boxblur=10[fg];[0:v][fg]overlay={2}:{3}[v]\" -map \"[v]\" -map 0:a ",blur.Width,blur.Height, blur.X, blur.Y);
+                // the original at the same x and y, before any other video filter. The chain is then
+                // written as a complex graph whose explicit maps keep the filtered video and the
+                // audio streams, when there are any.
+                videoFilters.Insert(0, string.Format("[0:v]crop={0}:{1}:{2}:{3},boxblur=10[fg];[0:v][fg]overlay={2}:{3}",blur.Width,blur.Height, blur.X, blur.Y));
             }
 
             if (conversionOptions.BaselineProfile)
@@ -150,7 +155,13 @@ namespace RenvoFen.Managers.FFMPEG
                 // This one flag also adds -strict -2, stereo audio, overwrite (-y) and the medium
                 // preset, not only deinterlacing. ffmpeg dropped its -deinterlace option, so the
                 // yadif filter deinterlaces.
-                sb.Append(" -vf yadif -strict -2 -ac 2 -y -preset medium");
+                videoFilters.Add("yadif");
+                sb.Append(" -strict -2 -ac 2 -y -preset medium");
+            }
+
+            if (videoFilters.Count > 0)
+            {
+                sb.AppendFormat(conversionOptions.SourceBlur != null ? " -filter_complex \"{0}[v]\" -map \"[v]\" -map 0:a? " : " -vf \"{0}\" ", string.Join(",", videoFilters));
             }
 
             sb.AppendFormat(" \"{0}\"", outputFile.Filename);
@@ -164,8 +175,9 @@ namespace RenvoFen.Managers.FFMPEG
 
         /// <summary>
         /// The mask is read as a looped still image so it lasts the whole clip; its alpha decides
-        /// which pixels are blurred. The looped mask never ends, so -shortest ends the output with
-        /// the clip. The audio is copied without re-encoding.
+        /// which pixels are blurred. The looped mask never ends, so alphamerge stops with the clip
+        /// (shortest=1) and -shortest ends the output with it. The audio, when there is any, is
+        /// copied without re-encoding.
         /// </summary>
         internal static string BlurVideo(MediaFile inputFile, MediaFile outputFile, System.IO.FileInfo MaskImage)
         {
@@ -174,7 +186,7 @@ namespace RenvoFen.Managers.FFMPEG
             sb.AppendFormat(" -i \"{0}\"", inputFile.Filename);
             sb.Append(" -loop 1");
             sb.AppendFormat(" -i \"{0}\"", MaskImage.FullName);
-            sb.Append(" -filter_complex \"[0:v][1:v]alphamerge, boxblur = 10[fg]; [0:v] [fg] overlay[v]\" -map \"[v]\" -map 0:a -c:a copy -shortest");
+            sb.Append(" -filter_complex \"[0:v][1:v]alphamerge=shortest=1, boxblur = 10[fg]; [0:v] [fg] overlay[v]\" -map \"[v]\" -map 0:a? -c:a copy -shortest");
             sb.AppendFormat(" \"{0}\"", outputFile.Filename);
             return sb.ToString();
         }
