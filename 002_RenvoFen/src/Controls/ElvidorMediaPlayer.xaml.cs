@@ -70,8 +70,8 @@ namespace RenvoFen.Controls
         {
             get
             {
-                // Throws while NaturalDuration has no value, that is, before media has opened.
-                return mePlayer.NaturalDuration.Value.TotalSeconds;
+                // Zero while NaturalDuration has no value, that is, before media has opened.
+                return mePlayer.NaturalDuration.GetValueOrDefault().TotalSeconds;
             }
         }
 
@@ -95,17 +95,19 @@ namespace RenvoFen.Controls
             timer.Interval = TimeSpan.FromMilliseconds(1);
             timer.Tick += Timer_Tick;
 
-            // The timer only runs when a file was given.
+            // The timer only runs when a file was given, and only while the player is shown.
             if(mediaFile != null)
             {
                 mePlayer.Open(new Uri(mediaFile.Filename));
                 timer.Start();
+                Loaded += (s, e) => timer.Start();
+                Unloaded += (s, e) => timer.Stop();
             }
         }
 
         private void Timer_Tick(object sender, EventArgs e)
         {
-            if (this.mePlayer.NaturalDuration.Value.TotalMilliseconds == mePlayer.Position.TotalMilliseconds)
+            if (this.mePlayer.NaturalDuration.HasValue && this.mePlayer.NaturalDuration.Value.TotalMilliseconds == mePlayer.Position.TotalMilliseconds)
             {
                 mePlayer.Pause();
                 isPlaying = false;
