@@ -38,13 +38,14 @@ namespace RenvoFen.Dialogs {
             this.InitializeComponent();
             var timer = new DispatcherTimer();
             // A zero interval makes the timer tick as often as the dispatcher allows; it is only
-            // started when a file was passed in.
+            // started when a file was passed in, and stopped when the window closes.
             timer.Interval = TimeSpan.FromMilliseconds(0);
             timer.Tick += new EventHandler(this.Timer_Tick);
             if (mediaFile != null) {
                 this.mediaFile = mediaFile;
                 this.mePlayer.Open(new Uri(mediaFile.Filename));
                 timer.Start();
+                Closed += (s, e) => timer.Stop();
             }
         }
 
@@ -169,10 +170,10 @@ namespace RenvoFen.Dialogs {
                         // be read on the UI thread.
                         var workerArgs = doWorkArgs.Argument as EditExportVideoWorkerArgs;
 
-                        var HighResFile = new MediaFile { Filename = Path.Combine(Path.GetTempPath(), Path.GetTempFileName() + Path.GetRandomFileName() + Path.GetExtension(mediaFile.Filename)) };
+                        var HighResFile = new MediaFile { Filename = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + Path.GetExtension(mediaFile.Filename)) };
 
                         var EditedFileMedia = new MediaFile();
-                        EditedFileMedia.Filename = Path.Combine(Path.GetTempPath(), Path.GetTempFileName() + Path.GetRandomFileName() + Path.GetExtension(mediaFile.Filename));
+                        EditedFileMedia.Filename = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + Path.GetExtension(mediaFile.Filename));
 
                         using (var engine = new MediaToolkit.Engine()) {
                             var options = new ExtendedConversionOptions();
@@ -193,10 +194,12 @@ namespace RenvoFen.Dialogs {
 
                         var exportFilename = Path.GetFileNameWithoutExtension(mediaFile.Filename) + "_edited" + Path.GetExtension(mediaFile.Filename);
                         // The output is named after the source plus "_edited" and keeps the source
-                        // extension.
-                        export(HighResFile.Filename, fbd.SelectedPath + "\\" + exportFilename, buttonRef);
-
-                        File.Delete(HighResFile.Filename);
+                        // extension. A declined overwrite marks the work cancelled.
+                        try {
+                            doWorkArgs.Cancel = !export(HighResFile.Filename, fbd.SelectedPath + "\\" + exportFilename, buttonRef);
+                        } finally {
+                            File.Delete(HighResFile.Filename);
+                        }
 
                     };
 
@@ -206,8 +209,10 @@ namespace RenvoFen.Dialogs {
                         buttonRef.IsEnabled = true;
                         buttonRef.Content = Labels.ExportUpper;
 
-                        // Runs even when the user declined to overwrite and nothing was written.
-                        MainWindow.ShowSnackbar(Messages.ExportComplated);
+                        // Nothing is reported when the user declined to overwrite; a failure shows its
+                        // message.
+                        if (!completedArgs.Cancelled)
+                            MainWindow.ShowSnackbar(completedArgs.Error == null ? Messages.ExportComplated : completedArgs.Error.Message);
                         return;
 
                     };
@@ -220,7 +225,7 @@ namespace RenvoFen.Dialogs {
             }
 
         }
-        public void export(string sourceFilePath, string destinationFilePath,DependencyObject buttonRef) {
+        public bool export(string sourceFilePath, string destinationFilePath,DependencyObject buttonRef) {
             // 4 MB copy buffer; progress is reported once per block.
             byte[] buffer = new byte[1024 * 4096];
             var isCanceled = false;
@@ -236,7 +241,7 @@ namespace RenvoFen.Dialogs {
                     if (alreadyExistDialogResult == MessageBoxResult.Yes) {
                         File.Delete(destinationFilePath);
                     } else {
-                        return;
+                        return false;
                     }
                 }
                 // CreateNew throws if the file appears again between the delete and this open.
@@ -274,7 +279,7 @@ namespace RenvoFen.Dialogs {
                 }
 
             }
-
+            return true;
         }
         #endregion
     }
