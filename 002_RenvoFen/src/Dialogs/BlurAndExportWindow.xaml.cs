@@ -20,11 +20,10 @@ namespace RenvoFen.Dialogs {
         public BlurAndExportWindow(MediaFileExtended videoInfo, TimeSpan thumbnailSecond) {
             this.videoInfo = videoInfo;
             this.thumbnailSecond = thumbnailSecond;
-            // Path.GetTempFileName creates an empty file and returns its full path, so the
-            // combined result is that path with random text and ".png" appended; the empty file it
-            // created stays in the temp folder.
-            TmpThumbFile = Path.Combine(Path.GetTempPath(), Path.GetTempFileName() + Path.GetRandomFileName() + ".png");
-            MaskFile = Path.Combine(Path.GetTempPath(), Path.GetTempFileName() + Path.GetRandomFileName() + ".png");
+            // Random names in the temp folder; no file is made until the thumbnail and the mask are
+            // written.
+            TmpThumbFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png");
+            MaskFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png");
 
 
 
@@ -56,9 +55,11 @@ namespace RenvoFen.Dialogs {
             // Export was pressed, yet the mask is saved either way.
             DialogResult = result;
             // Hides the layer at index 1 so it is left out of the saved mask; this assumes the
-            // layer order built in the constructor.
-            DrawArea.ImageManager.CurrentImage.Layers[1].Visible = false;
-            DrawArea.ImageManager.Save(new FileInfo(MaskFile));
+            // layer order built in the constructor, so without a thumbnail no mask is saved.
+            if (File.Exists(TmpThumbFile)) {
+                DrawArea.ImageManager.CurrentImage.Layers[1].Visible = false;
+                DrawArea.ImageManager.Save(new FileInfo(MaskFile));
+            }
         }
     }
 }

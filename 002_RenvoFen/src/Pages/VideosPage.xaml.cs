@@ -218,9 +218,17 @@ namespace RenvoFen.Pages
             worker.DoWork += (workerSender, workerArgs) =>
             {
                 var args = (EditExportVideoWorkerArgs)workerArgs.Argument;
-                using (var engine = new Engine())
+                try
                 {
-                    engine.CustomCommand(MediaToolKitExtendedOptionsManager.BlurVideo(video, output, new FileInfo(args.MaskImage)));
+                    using (var engine = new Engine())
+                    {
+                        engine.CustomCommand(MediaToolKitExtendedOptionsManager.BlurVideo(video, output, new FileInfo(args.MaskImage)));
+                    }
+                }
+                finally
+                {
+                    // The mask is a temp file of the blur window's, needed only by this export.
+                    File.Delete(args.MaskImage);
                 }
                 Log(output.Filename, "BlurExport");
             };
