@@ -116,8 +116,8 @@ namespace RenvoFen.Dialogs
             if (userByUsername != null && ((e.Argument as EditUserWorkerArgs).NewModel.Username != (e.Argument as EditUserWorkerArgs).OldModel.Username))
             {
                 // e.Result is null when the name is taken, so the completed handler does not start
-                // the save.
-                MaterialDesignMessageBox.MaterialMessageBox.ShowDialog(Messages.UserAlreadyExist, null, null, MessageBoxButton.OK, MaterialDesignThemes.Wpf.PackIconKind.Dangerous);
+                // the save. The message box is shown on the UI thread.
+                Dispatcher.Invoke(() => MaterialDesignMessageBox.MaterialMessageBox.ShowDialog(Messages.UserAlreadyExist, null, null, MessageBoxButton.OK, MaterialDesignThemes.Wpf.PackIconKind.Dangerous));
                 e.Result = null;
             }
             else
@@ -171,7 +171,9 @@ namespace RenvoFen.Dialogs
             };
 
             // First checks that the name is free, then adds the user on a second worker from the
-            // completed handler.
+            // completed handler. A click while either runs is ignored.
+            if (checkUserExistsWorkerForAdd.IsBusy || addUserWorker.IsBusy)
+                return;
             checkUserExistsWorkerForAdd.RunWorkerAsync(user);
 
         }
@@ -188,10 +190,10 @@ namespace RenvoFen.Dialogs
 
         private void checkUserExistsWorkerForAdd_DoWork(object sender, DoWorkEventArgs e)
         {
-            // A name already in use stops the add, and the message box is shown from the worker.
+            // A name already in use stops the add, and the message box is shown on the UI thread.
             if (UsersManager.getUserByUsername((e.Argument as UserModel).Username) != null)
             {
-                MaterialDesignMessageBox.MaterialMessageBox.ShowDialog(Messages.UserAlreadyExist, null, null, MessageBoxButton.OK, MaterialDesignThemes.Wpf.PackIconKind.Dangerous);
+                Dispatcher.Invoke(() => MaterialDesignMessageBox.MaterialMessageBox.ShowDialog(Messages.UserAlreadyExist, null, null, MessageBoxButton.OK, MaterialDesignThemes.Wpf.PackIconKind.Dangerous));
                 e.Result = null;
             }
             else
@@ -219,7 +221,7 @@ namespace RenvoFen.Dialogs
             if (this.TXT_Password == null || this.TXT_Password.Password.Length == 0)
                 return false;
 
-            if (this.TXT_PasswordConfirm == null || this.TXT_Password.Password.Length == 0)
+            if (this.TXT_PasswordConfirm == null || this.TXT_PasswordConfirm.Password.Length == 0)
                 return false;
 
             return true;
@@ -279,6 +281,8 @@ namespace RenvoFen.Dialogs
             user.ManageSettings= this.ManagesettingsCheckbox.IsChecked == true;
             
             args.NewModel =user;
+            if (checkUserExistsWorkerForEdit.IsBusy || editUserWorker.IsBusy)
+                return;
             checkUserExistsWorkerForEdit.RunWorkerAsync(args);
         }
 
