@@ -149,11 +149,12 @@ namespace RenvoFen.Pages
 
         /// <summary>
         /// BackgroundWorker raises this on the UI thread that started it, so controls and static
-        /// state can be used directly. A null result means the login was rejected.
+        /// state can be used directly. A null result means the login was rejected; a login that
+        /// failed with an error shows that error instead.
         /// </summary>
         private async void LoginWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            UserModel user = e.Result as UserModel;
+            UserModel user = e.Error == null ? e.Result as UserModel : null;
             if (user != null)
             {
                 //backwards compatibility
@@ -185,7 +186,7 @@ namespace RenvoFen.Pages
             else
             {
                 isDialogMessageOpen = true;
-                if(MaterialMessageBox.ShowDialog(RenvoFen.Resources.Messages.IncorrectPassword, null, null, MessageBoxButton.OK, PackIconKind.Alert) == MessageBoxResult.OK)
+                if(MaterialMessageBox.ShowDialog(e.Error?.Message ?? RenvoFen.Resources.Messages.IncorrectPassword, null, null, MessageBoxButton.OK, PackIconKind.Alert) == MessageBoxResult.OK)
                 {
                     isDialogMessageOpen = false;
                 }

@@ -116,6 +116,7 @@ namespace RenvoFen.Pages
             else
             {
                 MaterialMessageBox.ShowDialog(RenvoFen.Resources.Messages.InvalidMasterPassword, null, null, MessageBoxButton.OK, PackIconKind.Alert);
+                isLoggingIn = false;
             }
         }
     }
