@@ -70,6 +70,7 @@ namespace RenvoFen.Dialogs.DeviceSettings
         }
 
         public DispatcherTimer DriveCheckTimer = new DispatcherTimer();
+        private bool isClosed;
 
 
 
@@ -148,6 +149,8 @@ namespace RenvoFen.Dialogs.DeviceSettings
             DriveCheckTimer.Interval = TimeSpan.FromMilliseconds(1);
             DriveCheckTimer.Tick += DriveCheckTimer_Tick;
             DriveCheckTimer.Start();
+            // Closing ends the polling and lets the device go.
+            Closed += (s, e) => { isClosed = true; DriveCheckTimer.Stop(); Close_Device(); };
 
             ClockTimer.Interval = TimeSpan.FromSeconds(1);
             ClockTimer.Tick += ClockTimer_Tick;
@@ -277,11 +280,14 @@ namespace RenvoFen.Dialogs.DeviceSettings
                             }
                         }
                     }
+                    // A device that was not logged in is closed again before the next poll opens it.
+                    if (timerEnable)
+                        Close_Device();
                 }
             }
             // After a successful login the timer stays off, whether the settings are shown or the
-            // dialog closes.
-            DriveCheckTimer.IsEnabled = timerEnable;
+            // dialog closes. A dialog closed during the check stays without polling.
+            DriveCheckTimer.IsEnabled = timerEnable && !isClosed;
         }
 
         BaseAsyncResponse getPro(string deviceName)
