@@ -23,11 +23,9 @@ namespace RenvoFen.Dialogs
             InitializeComponent();
             var owner = Application.Current.MainWindow;
 
-            // At this point the window is not yet laid out, so ActualWidth and ActualHeight are
-            // likely still 0. Its top-left corner lands near the owner's center instead of the
-            // window itself being centered.
-            this.Left = owner.Left + (owner.Width - this.ActualWidth) / 2;
-            this.Top = owner.Top + (owner.Height - this.ActualHeight) / 2;
+            // The window is not yet laid out, so its set Width and Height centre it on the owner.
+            this.Left = owner.Left + (owner.Width - this.Width) / 2;
+            this.Top = owner.Top + (owner.Height - this.Height) / 2;
             // The window binds to itself so that the XAML can show DeviceID.
             this.DataContext = this;
             this.DeviceID = deviceID;

@@ -58,12 +58,12 @@ namespace RenvoFen.Dialogs {
             var endLon = mediaFile.LatLongs[lastIndex][1];
 
             var sPin = new Pushpin {
-                Location = new Location(double.Parse(startLat), double.Parse(startLon)),
+                Location = new Location(double.Parse(startLat, CultureInfo.InvariantCulture), double.Parse(startLon, CultureInfo.InvariantCulture)),
                 Content = "S",
                 Foreground = new SolidColorBrush(Colors.Black)
             };
             var ePin = new Pushpin {
-                Location = new Location(double.Parse(endLat), double.Parse(endLon)),
+                Location = new Location(double.Parse(endLat, CultureInfo.InvariantCulture), double.Parse(endLon, CultureInfo.InvariantCulture)),
                 Content = "E",
                 Foreground = new SolidColorBrush(Colors.Black)
             };
@@ -77,7 +77,7 @@ namespace RenvoFen.Dialogs {
             
 
             foreach(var latLong in mediaFile.LatLongs) {
-                line.Locations.Add(new Location(double.Parse(latLong[0]), double.Parse(latLong[1])));
+                line.Locations.Add(new Location(double.Parse(latLong[0], CultureInfo.InvariantCulture), double.Parse(latLong[1], CultureInfo.InvariantCulture)));
             }
             BingMap.Children.Add(line);
             BingMap.Children.Add(sPin);
