@@ -4,7 +4,7 @@ using System.IO;
 
 namespace RenvoFen.Managers.FFMPEG
 {
-    internal static class Extentions
+    internal static class Extensions
     {
         #region Constants & Statics
 
