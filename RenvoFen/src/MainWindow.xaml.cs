@@ -54,12 +54,12 @@ namespace RenvoFen
             string tag = ((Button)sender).Tag?.ToString();
             BaseWPFPage page = PageManager.GetPage(tag);
             mainFrame.Navigate(page);
-            // The settings page always opens on its first entry, with the export settings shown.
+            // The settings page always opens on its first entry, with the backup settings shown.
             if (page.GetType() == typeof(SettingsPage))
             {
                 SettingsPage settingsPage = (SettingsPage)page;
                 settingsPage.SettingsListView.SelectedIndex = 0;
-                settingsPage.ExportSettingsListViewItem_Selected(null, null);
+                settingsPage.BackupSettingsListViewItem_Selected(null, null);
             }
 
             // StaysOpen was set to true by UsernameBlock_MouseDown, so it is reset here before the

@@ -84,7 +84,7 @@ namespace RenvoFen.Dialogs
                 this.ManageUsersCheckbox.IsChecked = editModel.ManageUsers;
 
                 this.ViewLogsCheckbox.IsChecked = editModel.ViewLogs;
-                this.ManagesettingsCheckbox.IsChecked = editModel.ManageSettings;
+                this.ManageSettingsCheckbox.IsChecked = editModel.ManageSettings;
 
             }
             else
@@ -134,11 +134,11 @@ namespace RenvoFen.Dialogs
 
         private void editUserWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            var editModel = e.Argument as EditUserWorkerArgs;
+            var args = e.Argument as EditUserWorkerArgs;
            
                
             
-            e.Result = UsersManager.updateUser(editModel);
+            e.Result = UsersManager.updateUser(args);
         }
 
         private void AddUserButton_Click(object sender, RoutedEventArgs e)
@@ -166,7 +166,7 @@ namespace RenvoFen.Dialogs
                 ManageUsers = this.ManageUsersCheckbox.IsChecked == true,
                 BackupPath = App.defaultBackupPath,
                 ViewLogs = this.ViewLogsCheckbox.IsChecked == true,
-                ManageSettings = this.ManagesettingsCheckbox.IsChecked == true
+                ManageSettings = this.ManageSettingsCheckbox.IsChecked == true
 
             };
 
@@ -278,7 +278,7 @@ namespace RenvoFen.Dialogs
             user.CanExport = this.CanExportCheckbox.IsChecked == true;
             user.ManageUsers = this.ManageUsersCheckbox.IsChecked == true;
             user.ViewLogs = this.ViewLogsCheckbox.IsChecked == true;
-            user.ManageSettings= this.ManagesettingsCheckbox.IsChecked == true;
+            user.ManageSettings= this.ManageSettingsCheckbox.IsChecked == true;
             
             args.NewModel =user;
             if (checkUserExistsWorkerForEdit.IsBusy || editUserWorker.IsBusy)

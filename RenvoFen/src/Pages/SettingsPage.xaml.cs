@@ -22,9 +22,9 @@ namespace RenvoFen.Pages
             // Requires a logged-in user. The entries follow that user's rights as they were when
             // this page was created.
             if (!App.UserManager.User.ManageUsers)
-                ExportUserettingsListViewItem.Visibility = Visibility.Collapsed;
+                UsersSettingsListViewItem.Visibility = Visibility.Collapsed;
             else
-                ExportUserettingsListViewItem.Visibility = Visibility.Visible;
+                UsersSettingsListViewItem.Visibility = Visibility.Visible;
 
             if (!App.UserManager.User.ViewLogs)
                 UserLogsListViewItem.Visibility = Visibility.Collapsed;
@@ -32,13 +32,13 @@ namespace RenvoFen.Pages
                 UserLogsListViewItem.Visibility = Visibility.Visible;
         }
 
-        public void ExportSettingsListViewItem_Selected(object sender, RoutedEventArgs e)
+        public void BackupSettingsListViewItem_Selected(object sender, RoutedEventArgs e)
         {
             // Each selection builds a new page, so settings are always shown freshly loaded.
             this.SettingsFrame.Navigate(new BackupSettingsPage());
         }
 
-        private void ExportUserSettingsListViewItem_Selected(object sender, RoutedEventArgs e)
+        private void UsersSettingsListViewItem_Selected(object sender, RoutedEventArgs e)
         {
             this.SettingsFrame.Navigate(new UsersPage());
         }

@@ -30,7 +30,7 @@ namespace RenvoFen.Pages
             // Called again after every add, edit or delete, so the list is rebuilt from the store
             // each time.
             this.users = UsersManager.getUsers();
-            //if logdged user is not master (id 1), remove master account from set to prevent removal of accounts
+            //if logged user is not master (id 1), remove master account from set to prevent removal of accounts
             if (App.UserManager.User.Id != 1)
             {
                 // Relies on an account with Id 1 being in the list returned by getUsers.
@@ -65,12 +65,12 @@ namespace RenvoFen.Pages
         private void handleListViewResize()
         {
             GridView gv = ListViewUsers.View as GridView;
-            ScrollViewer svObjC = VisualTreeHelper.GetChild(ListViewUsers, 0) as ScrollViewer;
+            ScrollViewer scrollViewer = VisualTreeHelper.GetChild(ListViewUsers, 0) as ScrollViewer;
             // Does nothing until layout has produced a ScrollViewer with a presenter of non-zero
             // width, so calling it before layout is harmless.
-            if (svObjC != null)
+            if (scrollViewer != null)
             {
-                var content = svObjC.Content as ItemsPresenter;
+                var content = scrollViewer.Content as ItemsPresenter;
                 // Check that the size of the sender is not zero!
                 if (content != null && content.ActualWidth > 0)
                 {
@@ -80,11 +80,11 @@ namespace RenvoFen.Pages
 
                     for (int i = 1; i < gv.Columns.Count; ++i)
                     {
-                        double gvColW = gv.Columns[i].ActualWidth + 5;
-                        if (gvColW > 0)
+                        double columnWidth = gv.Columns[i].ActualWidth + 5;
+                        if (columnWidth > 0)
                         {
-                            // Everytime, subtract the size of the first column with the total size of every other collumns.
-                            gv.Columns[0].Width -= gvColW;
+                            // Every time, subtract each other column's width from the first column.
+                            gv.Columns[0].Width -= columnWidth;
                         }
                     }
                 }
@@ -111,7 +111,7 @@ namespace RenvoFen.Pages
             MainWindow.ShowSnackbar(RenvoFen.Resources.Messages.ViewPrivilegeUpdated);
         }
 
-        private void CabExportCheckbox_Checked(object sender, RoutedEventArgs e)
+        private void CanExportCheckbox_Checked(object sender, RoutedEventArgs e)
         {
             CheckBox cb = sender as CheckBox;
             UserModel user = cb.DataContext as UserModel;
@@ -119,7 +119,7 @@ namespace RenvoFen.Pages
             MainWindow.ShowSnackbar(RenvoFen.Resources.Messages.ExportPrivilegeUpdated);
         }
 
-        private void CabExportCheckbox_Unchecked(object sender, RoutedEventArgs e)
+        private void CanExportCheckbox_Unchecked(object sender, RoutedEventArgs e)
         {
             CheckBox cb = sender as CheckBox;
             UserModel user = cb.DataContext as UserModel;
