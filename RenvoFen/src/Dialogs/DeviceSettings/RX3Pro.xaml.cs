@@ -27,19 +27,19 @@ namespace RenvoFen.Dialogs.DeviceSettings
         public static extern bool Close_Device();
 
         [DllImport(@"eeyelog\wsb_protocol.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool Login(byte[] a, int b);
+        public static extern bool Login(byte[] password, int length);
 
         [DllImport(@"eeyelog\wsb_protocol.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern bool Check_Device_state();
 
         [DllImport(@"eeyelog\wsb_protocol.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool get_id(byte[] a, byte[] b);
+        public static extern bool get_id(byte[] id, byte[] length);
 
         [DllImport(@"eeyelog\wsb_protocol.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern bool get_Timezone_info(byte[] a);
 
         [DllImport(@"eeyelog\eeyelog_api_protocol_v1.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern int CXK_ConnectDV(byte[] a);
+        public static extern int CXK_ConnectDV(byte[] deviceId);
 
         [DllImport(@"eeyelog\eeyelog_api_protocol_v1.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int CXK_SetPassword(byte[] a, int type, byte[] newpassword);
@@ -48,12 +48,12 @@ namespace RenvoFen.Dialogs.DeviceSettings
         public static extern bool set_id(byte[] a, int b);
 
         [DllImport(@"eeyelog\wsb_protocol.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool alert_passwd(byte[] a, int b);
+        public static extern bool alert_passwd(byte[] password, int length);
 
         /// <summary>
         /// This is a snapshot of the password inputs handed to the worker.
         /// </summary>
-        private class RX3LiteSetPasswordWorkerArgs
+        private class RX3ProSetPasswordWorkerArgs
         {
             public string DeviceId { get; set; }
             public string OldPassword { get; set; }
@@ -63,7 +63,7 @@ namespace RenvoFen.Dialogs.DeviceSettings
 
         
 
-        private class RX3LiteSetConfiguraitonWorkerArgs
+        private class RX3ProSetConfigurationWorkerArgs
         {
             public string DeviceId { get; set; }
             public RX3ProModel Data { get; set; }
@@ -95,7 +95,7 @@ namespace RenvoFen.Dialogs.DeviceSettings
             int recordWarning;
             int loopRecord;
             int splitTime;
-            int gPS;
+            int gps;
             DateTime deviceTime = DateTime.Now;
             DateTime currentTime = DateTime.Now;
 
@@ -128,7 +128,7 @@ namespace RenvoFen.Dialogs.DeviceSettings
             public int SplitTime { get => splitTime; set { splitTime = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SplitTime")); }
             }
 
-            public int GPS { get => gPS; set { gPS = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("GPS")); }
+            public int GPS { get => gps; set { gps = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("GPS")); }
             }
 
             public DateTime DeviceTime { get => deviceTime; set { deviceTime = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("deviceTime")); }
@@ -209,11 +209,11 @@ namespace RenvoFen.Dialogs.DeviceSettings
             // The whole dialog is disabled while the worker runs, which blocks a second save.
             IsEnabled = false;
             var worker = new BackgroundWorker();
-            worker.DoWork += SetConfiguraitonWorker_DoWork;
+            worker.DoWork += SetConfigurationWorker_DoWork;
             worker.RunWorkerCompleted += BaseWorker_RunWorkerCompleted;
             // Data is the same instance the UI binds to, not a copy, so the worker reads live
             // values.
-            worker.RunWorkerAsync(new RX3LiteSetConfiguraitonWorkerArgs { DeviceId = DriveDetails.DeviceID, Data = Data });
+            worker.RunWorkerAsync(new RX3ProSetConfigurationWorkerArgs { DeviceId = DriveDetails.DeviceID, Data = Data });
         }
 
         private void SavePasswordChangeButton_Click(object sender, RoutedEventArgs e)
@@ -224,7 +224,7 @@ namespace RenvoFen.Dialogs.DeviceSettings
             worker.RunWorkerCompleted += BaseWorker_RunWorkerCompleted;
             // PasswordBox values are read here on the UI thread, because the worker thread cannot
             // touch the controls.
-            worker.RunWorkerAsync(new RX3LiteSetPasswordWorkerArgs { DeviceId = DriveDetails.DeviceID, OldPassword = TXT_OldPassword.Password, Password = TXT_Password.Password, RePassword = TXT_RePassword.Password });
+            worker.RunWorkerAsync(new RX3ProSetPasswordWorkerArgs { DeviceId = DriveDetails.DeviceID, OldPassword = TXT_OldPassword.Password, Password = TXT_Password.Password, RePassword = TXT_RePassword.Password });
         }
 
         private void SaveTimeSettingsButton_Click(object sender, RoutedEventArgs e)
@@ -246,13 +246,13 @@ namespace RenvoFen.Dialogs.DeviceSettings
                 if (Open_Device())
                 {
                     await Task.Delay(1000);
-                    var n = new byte[100];
-                    var len = new byte[4];
-                    get_id(n, len);
-                    // The first two bytes of len hold the id length in machine byte order. For
-                    // example, {6,0,0,0} reads six bytes of n. A length over 100 throws, because n
-                    // holds only 100 bytes. Encoding.Default is the system ANSI code page.
-                    var id = Encoding.Default.GetString(n, 0, BitConverter.ToUInt16(len, 0));
+                    var idBytes = new byte[100];
+                    var idLength = new byte[4];
+                    get_id(idBytes, idLength);
+                    // The first two bytes of idLength hold the id length in machine byte order. For
+                    // example, {6,0,0,0} reads six bytes of idBytes. A length over 100 throws, because
+                    // idBytes holds only 100 bytes. Encoding.Default is the system ANSI code page.
+                    var id = Encoding.Default.GetString(idBytes, 0, BitConverter.ToUInt16(idLength, 0));
                     // This is an exact ordinal comparison against DeviceID without trimming it,
                     // unlike the title.
                     if (id == DriveDetails.DeviceID)
@@ -264,9 +264,9 @@ namespace RenvoFen.Dialogs.DeviceSettings
                         // characters.
                         if (Login(Encoding.ASCII.GetBytes(DriveDetails.DevicePassword), 6))
                         {
-                            var pros = getPro(DriveDetails.DeviceID);
+                            var settingsResponse = getSettings(DriveDetails.DeviceID);
                             timerEnable = false;
-                            if (pros.IsSuccess)
+                            if (settingsResponse.IsSuccess)
                             {
                                 WaitGrid.Visibility = Visibility.Collapsed;
                                 MainGrid.Visibility = Visibility.Visible;
@@ -275,7 +275,7 @@ namespace RenvoFen.Dialogs.DeviceSettings
                             {
                                 // After the message is dismissed the dialog closes, and polling
                                 // stays off.
-                                MaterialDesignMessageBox.MaterialMessageBox.ShowDialog(pros.Message, null, null, MessageBoxButton.OK, MaterialDesignThemes.Wpf.PackIconKind.Alert, null, null);
+                                MaterialDesignMessageBox.MaterialMessageBox.ShowDialog(settingsResponse.Message, null, null, MessageBoxButton.OK, MaterialDesignThemes.Wpf.PackIconKind.Alert, null, null);
                                 Close();
                             }
                         }
@@ -290,7 +290,7 @@ namespace RenvoFen.Dialogs.DeviceSettings
             DriveCheckTimer.IsEnabled = timerEnable && !isClosed;
         }
 
-        BaseAsyncResponse getPro(string deviceName)
+        BaseAsyncResponse getSettings(string deviceId)
         {
             var response = new BaseAsyncResponse
             {
@@ -300,17 +300,17 @@ namespace RenvoFen.Dialogs.DeviceSettings
             return response;
         }
 
-        bool changepassword(string newpassword, string devicename)
+        bool changePassword(string newPassword, string deviceId)
         {
             // The byte count is fixed at 6. ASCII encoding turns each character into one byte,
             // with non-ASCII characters becoming '?', so a six-character password always gives six
             // bytes.
-            return alert_passwd(Encoding.ASCII.GetBytes(newpassword), 6);
+            return alert_passwd(Encoding.ASCII.GetBytes(newPassword), 6);
         }
 
         private async void ChangePasswordWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            var args = e.Argument as RX3LiteSetPasswordWorkerArgs;
+            var args = e.Argument as RX3ProSetPasswordWorkerArgs;
             var response = new BaseAsyncResponse
             {
                 IsSuccess = false,
@@ -326,7 +326,7 @@ namespace RenvoFen.Dialogs.DeviceSettings
                 {
                     if (args.Password == args.RePassword)
                     {
-                        if (changepassword(args.Password, DriveDetails.DeviceID))
+                        if (changePassword(args.Password, DriveDetails.DeviceID))
                         {
                             response.IsSuccess = true;
                             response.Message = Messages.PasswordChanged;
@@ -354,13 +354,13 @@ namespace RenvoFen.Dialogs.DeviceSettings
             e.Result = response;
         }
 
-        private async void SetConfiguraitonWorker_DoWork(object sender, DoWorkEventArgs e)
+        private async void SetConfigurationWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            var args = e.Argument as RX3LiteSetConfiguraitonWorkerArgs;
-            e.Result = setLiteV2(args.DeviceId, args.Data);
+            var args = e.Argument as RX3ProSetConfigurationWorkerArgs;
+            e.Result = setSettings(args.DeviceId, args.Data);
         }
 
-        BaseAsyncResponse setLiteV2(string deviceName, RX3ProModel data)
+        BaseAsyncResponse setSettings(string deviceId, RX3ProModel data)
         {
             var response = new BaseAsyncResponse
             {
@@ -368,8 +368,6 @@ namespace RenvoFen.Dialogs.DeviceSettings
                 Message = string.Empty
             };
 
-            var deviceId = Encoding.ASCII.GetBytes(deviceName);
-            
             if (response.IsSuccess)
             {
                 response.Title = Labels.SettingsChanged;
