@@ -212,7 +212,7 @@ namespace RenvoFen.Dialogs {
                         // Nothing is reported when the user declined to overwrite; a failure shows its
                         // message.
                         if (!completedArgs.Cancelled)
-                            MainWindow.ShowSnackbar(completedArgs.Error == null ? Messages.ExportComplated : completedArgs.Error.Message);
+                            MainWindow.ShowSnackbar(completedArgs.Error == null ? Messages.ExportCompleted : completedArgs.Error.Message);
                         return;
 
                     };

@@ -99,7 +99,7 @@ namespace RenvoFen.Pages
             // A mismatch stops here, before anything is stored or any work is started.
             if (TXT_Password.Password != TXT_Repassword.Password)
             {
-                MaterialMessageBox.ShowDialog(RenvoFen.Resources.Messages.PasswordMismacht, null, null, MessageBoxButton.OK, PackIconKind.Alert);
+                MaterialMessageBox.ShowDialog(RenvoFen.Resources.Messages.PasswordMismatch, null, null, MessageBoxButton.OK, PackIconKind.Alert);
                 return;
             }
 

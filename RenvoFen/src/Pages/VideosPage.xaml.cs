@@ -233,7 +233,7 @@ namespace RenvoFen.Pages
                 Log(output.Filename, "BlurExport");
             };
             worker.RunWorkerCompleted += (workerSender, workerArgs) =>
-                MainWindow.ShowSnackbar(workerArgs.Error == null ? Messages.ExportComplated : workerArgs.Error.Message);
+                MainWindow.ShowSnackbar(workerArgs.Error == null ? Messages.ExportCompleted : workerArgs.Error.Message);
             MainWindow.ShowSnackbar(Messages.ExportStarting);
             worker.RunWorkerAsync(new EditExportVideoWorkerArgs { MaskImage = blurWindow.MaskFile });
         }
@@ -286,7 +286,7 @@ namespace RenvoFen.Pages
             {
                 ButtonProgressAssist.SetIsIndicatorVisible(ExportButton, false);
                 ExportButtonTextBlock.Text = "Export selected";
-                MainWindow.ShowSnackbar(workerArgs.Error == null ? Messages.ExportComplated : workerArgs.Error.Message);
+                MainWindow.ShowSnackbar(workerArgs.Error == null ? Messages.ExportCompleted : workerArgs.Error.Message);
             };
             worker.RunWorkerAsync(new ExportProgressArgs { ExportButton = ExportButton, ExportButtonTextBlock = ExportButtonTextBlock });
         }

@@ -137,9 +137,9 @@ namespace RenvoFen.Resources {
             }
         }
         
-        internal static string ExportComplated {
+        internal static string ExportCompleted {
             get {
-                return ResourceManager.GetString("ExportComplated", resourceCulture);
+                return ResourceManager.GetString("ExportCompleted", resourceCulture);
             }
         }
         
@@ -263,9 +263,9 @@ namespace RenvoFen.Resources {
             }
         }
         
-        internal static string PasswordMismacht {
+        internal static string PasswordMismatch {
             get {
-                return ResourceManager.GetString("PasswordMismacht", resourceCulture);
+                return ResourceManager.GetString("PasswordMismatch", resourceCulture);
             }
         }
         
