@@ -170,10 +170,7 @@ namespace RenvoFen.Dialogs {
                         // be read on the UI thread.
                         var workerArgs = doWorkArgs.Argument as EditExportVideoWorkerArgs;
 
-                        var HighResFile = new MediaFile { Filename = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + Path.GetExtension(mediaFile.Filename)) };
-
-                        var EditedFileMedia = new MediaFile();
-                        EditedFileMedia.Filename = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + Path.GetExtension(mediaFile.Filename));
+                        var trimmedFile = new MediaFile { Filename = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + Path.GetExtension(mediaFile.Filename)) };
 
                         using (var engine = new MediaToolkit.Engine()) {
                             var options = new ExtendedConversionOptions();
@@ -185,20 +182,19 @@ namespace RenvoFen.Dialogs {
                             options.EnableDeinterlace = true;
                             options.CustomVideoCodec = "libx264";
                             options.CustomAudioCodec = "aac";
-                            var CustomCommand = MediaToolKitExtendedOptionsManager.Convert(mediaFile, HighResFile, options);
 
                             // Writes the trimmed, re-encoded clip to a temp file; it is copied to
                             // the chosen folder afterwards and then deleted.
-                            engine.CustomCommand(CustomCommand);
+                            engine.CustomCommand(MediaToolKitExtendedOptionsManager.Convert(mediaFile, trimmedFile, options));
                         }
 
                         var exportFilename = Path.GetFileNameWithoutExtension(mediaFile.Filename) + "_edited" + Path.GetExtension(mediaFile.Filename);
                         // The output is named after the source plus "_edited" and keeps the source
                         // extension. A declined overwrite marks the work cancelled.
                         try {
-                            doWorkArgs.Cancel = !export(HighResFile.Filename, fbd.SelectedPath + "\\" + exportFilename, buttonRef);
+                            doWorkArgs.Cancel = !export(trimmedFile.Filename, fbd.SelectedPath + "\\" + exportFilename, buttonRef);
                         } finally {
-                            File.Delete(HighResFile.Filename);
+                            File.Delete(trimmedFile.Filename);
                         }
 
                     };
@@ -216,10 +212,9 @@ namespace RenvoFen.Dialogs {
                         return;
 
                     };
-                    var Args = new EditExportVideoWorkerArgs() { LowerValue = VideoRangeSlider.LowerValue, UpperValue = VideoRangeSlider.UpperValue };
 
                     // 非同期での処理開始
-                    backgroundWorker.RunWorkerAsync(Args);
+                    backgroundWorker.RunWorkerAsync(new EditExportVideoWorkerArgs() { LowerValue = VideoRangeSlider.LowerValue, UpperValue = VideoRangeSlider.UpperValue });
                 }
 
             }
@@ -253,13 +248,13 @@ namespace RenvoFen.Dialogs {
                     while ((currentBlockSize = source.Read(buffer, 0, buffer.Length)) > 0) {
                         totalBytes += currentBlockSize;
                         // Percentage of bytes copied, e.g. 8 MB of 32 MB gives 25.
-                        double persentage = (totalBytes * 100.0) / fileSize;
+                        double percentage = (totalBytes * 100.0) / fileSize;
 
                         destination.Write(buffer, 0, currentBlockSize);
                         isCanceled = false;
 
                         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => {
-                            ButtonProgressAssist.SetValue(buttonRef, persentage);
+                            ButtonProgressAssist.SetValue(buttonRef, percentage);
                         }));
                         if (isCanceled) {
                             break;
