@@ -32,7 +32,7 @@ namespace RenvoFen.Class
             HashSalt hash = hashPassword(user.Password, null);
             return SQLManager.Execute("INSERT INTO Users (Username, Password, Salt, CanView, CanExport, CanDelete, ManageUsers, ViewLogs, ManageSettings, AutoBackup, AutoDelete, BackupPath) " +
                 "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
-                user.Username, hash.Password2, hash.Salt, user.CanView, user.CanExport, user.CanDelete, user.ManageUsers, user.ViewLogs, user.ManageSettings,
+                user.Username, hash.Hash, hash.Salt, user.CanView, user.CanExport, user.CanDelete, user.ManageUsers, user.ViewLogs, user.ManageSettings,
                 user.AutoBackup, user.AutoDelete, user.BackupPath) == 1;
         }
 
@@ -51,7 +51,7 @@ namespace RenvoFen.Class
             }
             HashSalt hash = hashPassword(user.Password, null);
             return SQLManager.Execute(sql + ", Password = @p7, Salt = @p8 WHERE Id = @p9",
-                user.Username, user.CanView, user.CanExport, user.CanDelete, user.ManageUsers, user.ViewLogs, user.ManageSettings, hash.Password2, hash.Salt, args.OldModel.Id) == 1;
+                user.Username, user.CanView, user.CanExport, user.CanDelete, user.ManageUsers, user.ViewLogs, user.ManageSettings, hash.Hash, hash.Salt, args.OldModel.Id) == 1;
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace RenvoFen.Class
         public static UserModel doLogin(string username, string password)
         {
             UserModel user = getUserByUsername(username);
-            if (user == null || user.Password == null || hashPassword(password, user.Salt).Password2 != user.Password)
+            if (user == null || user.Password == null || hashPassword(password, user.Salt).Hash != user.Password)
             {
                 return null;
             }
@@ -81,7 +81,7 @@ namespace RenvoFen.Class
         public static bool setInitialPassword(string password)
         {
             HashSalt hash = hashPassword(password, null);
-            return SQLManager.Execute("UPDATE Users SET Password = @p0, Salt = @p1 WHERE Id = 1 AND Password IS NULL", hash.Password2, hash.Salt) == 1;
+            return SQLManager.Execute("UPDATE Users SET Password = @p0, Salt = @p1 WHERE Id = 1 AND Password IS NULL", hash.Hash, hash.Salt) == 1;
         }
 
         public static bool updateManageSettings(int id, bool value) { return update(id, "ManageSettings", value); }
@@ -121,7 +121,7 @@ namespace RenvoFen.Class
             }
             using (var pbkdf2 = new Rfc2898DeriveBytes(password, saltBytes, 10000, HashAlgorithmName.SHA256))
             {
-                return new HashSalt { Password2 = Convert.ToBase64String(pbkdf2.GetBytes(32)), Salt = Convert.ToBase64String(saltBytes) };
+                return new HashSalt { Hash = Convert.ToBase64String(pbkdf2.GetBytes(32)), Salt = Convert.ToBase64String(saltBytes) };
             }
         }
 
