@@ -47,7 +47,7 @@ public class PageManager : IDisposable
     if (p != null && typeof(T).IsAssignableFrom(p.GetType()))
     {
       Page = (T)p;
-    };
+    }
 
     return Page;
   }

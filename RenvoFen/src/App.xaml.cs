@@ -88,7 +88,7 @@ namespace RenvoFen
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 startInfo.FileName = Path.Combine(prodDir, launcherFileName);
-                var p = System.Diagnostics.Process.Start(startInfo);
+                Process.Start(startInfo);
                 // Shutdown does not return from the constructor, so the setup below still runs in
                 // this call.
                 Shutdown();
@@ -129,16 +129,16 @@ namespace RenvoFen
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            bool validAplication = false;
+            bool validApplication = false;
             foreach (var arg in e.Args)
             {
                 if (arg == "launcher")
                 {
-                    validAplication = true;
+                    validApplication = true;
                 }
             }
 
-            if (!validAplication)
+            if (!validApplication)
             {
                 MessageBox.Show(RenvoFen.Resources.Labels.Launcher);
                 throw new Exception(RenvoFen.Resources.Labels.LauncherEx);

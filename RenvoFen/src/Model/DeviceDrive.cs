@@ -15,7 +15,7 @@ namespace RenvoFen.Model
         /// Must be set before EnableSettings, because EnableSettings only accepts true while this
         /// is non-null.
         /// </summary>
-        private Type _SettingsModal;
+        private Type _settingsModal;
         private string _devicePassword;
         private string _serialNumber;
         private string _driveName;
@@ -45,11 +45,11 @@ namespace RenvoFen.Model
         {
             get
             {
-                return _SettingsModal;
+                return _settingsModal;
             }
             set
             {
-                _SettingsModal = value;
+                _settingsModal = value;
                 OnPropertyChanged("SettingsModal");
             }
         }

@@ -169,7 +169,7 @@ namespace RenvoFen.Pages
                 {
                     // The admin account's BackupPath is the reference value. It is written to the
                     // store and to the in-memory user, so this session sees it immediately.
-                    UserModel admin = (UsersManager.getUserByUsername("admin"));
+                    UserModel admin = UsersManager.getUserByUsername("admin");
                     if (admin.BackupPath != user.BackupPath)
                     {
                         UsersManager.updateBackupPath(user.Id, admin.BackupPath);
@@ -190,7 +190,7 @@ namespace RenvoFen.Pages
                 {
                     isDialogMessageOpen = false;
                 }
-                //Hack! wait a second to prevent bruce force attack
+                //Hack! wait a second to prevent brute force attack
                 await System.Threading.Tasks.Task.Delay(1000);
             }
             // Reached on both paths. After a failed login, this runs only after the dialog has
@@ -204,7 +204,7 @@ namespace RenvoFen.Pages
         {
             LoginWorkerArgs loginWorkerArgs = e.Argument as LoginWorkerArgs;
 
-            e.Result = UsersManager.doLogin(loginWorkerArgs.Username, loginWorkerArgs.Password); ;
+            e.Result = UsersManager.doLogin(loginWorkerArgs.Username, loginWorkerArgs.Password);
         }
 
         private void TXT_Username_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)

@@ -179,13 +179,13 @@ namespace RenvoFen.Managers.FFMPEG
         /// (shortest=1) and -shortest ends the output with it. The audio, when there is any, is
         /// copied without re-encoding.
         /// </summary>
-        internal static string BlurVideo(MediaFile inputFile, MediaFile outputFile, System.IO.FileInfo MaskImage)
+        internal static string BlurVideo(MediaFile inputFile, MediaFile outputFile, System.IO.FileInfo maskImage)
         {
             StringBuilder sb = new StringBuilder();
 
             sb.AppendFormat(" -i \"{0}\"", inputFile.Filename);
             sb.Append(" -loop 1");
-            sb.AppendFormat(" -i \"{0}\"", MaskImage.FullName);
+            sb.AppendFormat(" -i \"{0}\"", maskImage.FullName);
             sb.Append(" -filter_complex \"[0:v][1:v]alphamerge=shortest=1, boxblur = 10[fg]; [0:v] [fg] overlay[v]\" -map \"[v]\" -map 0:a? -c:a copy -shortest");
             sb.AppendFormat(" \"{0}\"", outputFile.Filename);
             return sb.ToString();
