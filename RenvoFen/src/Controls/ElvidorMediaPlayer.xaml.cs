@@ -176,26 +176,26 @@ namespace RenvoFen.Controls
         {
             // The inline player inherits this DataContext; the fullscreen copy sets it in its
             // constructor.
-            var fs = (sender as Button).DataContext as MediaFileExtended;
-            if (fs.IsFullscreen)
+            var video = (sender as Button).DataContext as MediaFileExtended;
+            if (video.IsFullscreen)
             {
                 if(fsDialogRef != null)
                 {
                     fsDialogRef.Close();
                     fsDialogRef = null;
                 }
-                fs.IsFullscreen = false;
+                video.IsFullscreen = false;
             }
             else
             {
-                fs.IsFullscreen = true;
+                video.IsFullscreen = true;
                 // The inline player stops, and the new player opens the same file from the start
                 // inside the dialog.
                 mePlayer.Stop();
 
                 var fullscreen = new Dialogs.FullscreenVideoDialog();
-                var subVideo = new ElvidorMediaPlayer(fs, fullscreen);
-                fullscreen.Content = subVideo;
+                var fullscreenPlayer = new ElvidorMediaPlayer(video, fullscreen);
+                fullscreen.Content = fullscreenPlayer;
                 fullscreen.Show();
             }
         }

@@ -52,11 +52,9 @@ namespace RenvoFen.Managers.FFMPEG
         /// <summary>
         /// Returns the enum name with every occurrence of the text removed.
         /// </summary>
-        internal static string Remove(this Enum enumerable, string text)
+        internal static string Remove(this Enum value, string text)
         {
-            var outputString = enumerable.ToString();
-
-            return outputString.Replace(text, "");
+            return value.ToString().Replace(text, "");
 
         }
 
@@ -64,9 +62,9 @@ namespace RenvoFen.Managers.FFMPEG
         /// Lowercases with the invariant culture so the ffmpeg keywords do not depend on the
         /// machine's locale.
         /// </summary>
-        internal static string ToLower(this Enum enumerable)
+        internal static string ToLower(this Enum value)
         {
-            return enumerable.ToString().ToLowerInvariant();
+            return value.ToString().ToLowerInvariant();
         }
     }
 }
